@@ -33,6 +33,7 @@ public sealed record LicenseClaims
     public Dictionary<string, string> Data { get; init; } = new();
     public string? CodeKey { get; init; }
     public int MinimumCodePayloadVersion { get; init; }
+    public HashSet<string>? Features { get; init; }
 
     public bool RequiresOnline { get; init; }
     public bool Floating { get; init; }
@@ -82,3 +83,13 @@ public sealed record LicenseClaims
             throw ExceptionMethods.Create(typeof(LicenseClaims).Assembly, 105, "Per-machine seat lease must be shorter than five minutes.");
     }
 }
+
+public enum LicenseKind { Node, Site }
+
+public sealed record LicensePolicy
+{
+    public DateTimeOffset? OfflineGraceUtc { get; init; }
+    public int TrialDays { get; init; }
+}
+
+public sealed record HardwareIdentity;

@@ -20,3 +20,5 @@ public sealed record LeaseClaims(
     string SessionId,
     DateTimeOffset ExpiresUtc,
     Guid LeaseId);
+
+public enum LicenseStatus { Valid, Invalid }

@@ -71,3 +71,9 @@ public sealed record ClientConfiguration
     public string ServerPublicKeyPem { get; init; } = ProtectedStrings.Read(System.Reflection.Assembly.GetExecutingAssembly(), 355);
     public string ServerUrl { get; init; } = ProtectedStrings.Read(System.Reflection.Assembly.GetExecutingAssembly(), 355);
 }
+
+public sealed record ProtectionPreferences
+{
+    public bool RequireActivationCodeForLicenced { get; init; }
+    public bool SignActivationCodes { get; init; }
+}

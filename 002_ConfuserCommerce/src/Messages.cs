@@ -38,7 +38,7 @@ public static class Messages
             : error?.Contains("public key", StringComparison.OrdinalIgnoreCase) == true ? Get("Trust")
             : error is not null ? Get("Invalid")
             : update is not null ? string.Format(Get("UpdateAvailable"), update.Version)
-            : checkedOnline ? Get("UpToDate")
+            : checkedOnline ? Get("UpToDate").Replace("%s", installedVersion)
             : $"{Get("Offline")} {installedVersion}";
     /// <summary>
     /// Each array holds 17 entries. Adding a key means appending to every language or relying on
@@ -87,4 +87,12 @@ public static class Messages
             "離線。目前使用", "代理",
             "更新金鑰不受信任。請重新安裝。"]
     };
+}
+
+/// <summary>Message names; each value is the index into every message table.</summary>
+public enum MessageKey
+{
+    Expired, NotFound, NotVerified, OtherDevice, Activated, TryAgain, ClientUpdate, Network,
+    ServerUnavailable, Invalid, ActivatedHere, Explainer, UpdateAvailable, UpToDate, Offline,
+    ProxyUnavailable, Trust
 }

@@ -36,3 +36,23 @@ public static class Protocol
         TypeInfoResolver = new DefaultJsonTypeInfoResolver(), Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter() }
     };
 }
+
+/// <summary>Deterministic key derivation: HKDF with SHA-256, the purpose as its info.</summary>
+public static class DataProtection
+{
+    public static byte[] Derive(string value, string purpose)
+        => HKDF.DeriveKey(HashAlgorithmName.SHA256, System.Text.Encoding.UTF8.GetBytes(value), 32, [], System.Text.Encoding.UTF8.GetBytes(purpose));
+}
+
+/// <summary>Ed25519 signature check over the exact UTF-8 payload bytes.</summary>
+public static class Ed25519
+{
+    public static bool Verify(string payload, byte[] signature, byte[] publicKey)
+    {
+        var bytes = System.Text.Encoding.UTF8.GetBytes(payload);
+        var verifier = new Org.BouncyCastle.Crypto.Signers.Ed25519Signer();
+        verifier.Init(false, new Org.BouncyCastle.Crypto.Parameters.Ed25519PublicKeyParameters(publicKey));
+        verifier.BlockUpdate(bytes, 0, bytes.Length);
+        return verifier.VerifySignature(signature);
+    }
+}

@@ -4,6 +4,7 @@ namespace Confuser.Commerce;
 
 /// <summary>
 /// An available build in a channel.
+/// Immutable release entry; positional properties give value equality across all fields.
 /// </summary>
 /// <param name="Version">The release version.</param>
 /// <param name="ReleasedUtc">The release timestamp in UTC.</param>

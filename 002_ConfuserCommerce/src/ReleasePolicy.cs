@@ -4,6 +4,7 @@ namespace Confuser.Commerce;
 
 /// <summary>
 /// A release policy: the releases of one product, with a revision number.
+/// Releases is an array, so equality compares references, not contents.
 /// </summary>
 /// <param name="Type">The policy type.</param>
 /// <param name="Product">The product name.</param>
