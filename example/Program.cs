@@ -37,7 +37,8 @@ var policy = new ReleasePolicy("release-policy", "Demo", 1,
 var payload = JsonSerializer.Serialize(policy, Protocol.Json);
 var signer = new Ed25519Signer();
 signer.Init(true, key);
-signer.BlockUpdate(Encoding.UTF8.GetBytes(payload), 0, Encoding.UTF8.GetByteCount(payload));
+var bytes = Encoding.UTF8.GetBytes(payload);
+signer.BlockUpdate(bytes, 0, bytes.Length);
 var document = new SignedDocument(payload, Convert.ToBase64String(signer.GenerateSignature()));
 var publicKey = Convert.ToBase64String(key.GeneratePublicKey().GetEncoded());
 foreach (var release in Protocol.Verify<ReleasePolicy>(document, publicKey).Releases)
